@@ -63,6 +63,8 @@ public static class Program
         MethodInfo method = type?.GetMethod(parts[1], BindingFlags.Public | BindingFlags.Instance);
         Component target = type == null ? null : Engine.Find(type);
         if (method == null || target == null) return false;
+        // A slider moves before it calls its handler.
+        if (Scenes.Sliders.TryGetValue(command, out Slider slider)) slider.value = number;
         object[] args = method.GetParameters().Select(p => Convert.ChangeType(number, p.ParameterType)).ToArray();
         method.Invoke(target, args);
         // One frame for the click, one for a scene it loads to start.
@@ -107,7 +109,11 @@ public static class Program
             Console.WriteLine("shop window: ladder {0}, refill {1}, backpack {2}, lantern {3}, sell minerals {4}", inventory.LadderCost.text,
                 inventory.RefillCost.text, inventory.BackpackCost.text, inventory.LanternCost.text, inventory.MineralValue.text);
         }
-        if (LevelManager.Instance.pauseMenu.activeSelf) Console.WriteLine("pause menu shows");
+        if (LevelManager.Instance.pauseMenu.activeSelf)
+        {
+            PauseMenu pause = LevelManager.Instance.pauseMenu.GetComponent<PauseMenu>();
+            Console.WriteLine("pause menu: sound {0}, music {1}", pause.soundSlider.value, pause.musicSlider.value);
+        }
         foreach (GameObject text in Engine.Objects.Where(o => o.GetComponent<TextFloatUp>() != null && shownTexts.Add(o)).ToList())
         {
             Console.WriteLine("floating text: " + text.GetComponent<Text>().text);

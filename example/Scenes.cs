@@ -15,6 +15,9 @@ public static class Scenes
     /// <summary>The layer of the tiles, the one the player's ground raycasts look at.</summary>
     public const int GroundLayer = 8;
 
+    /// <summary>The slider each volume handler is wired to, by "Type.Method".</summary>
+    public static readonly Dictionary<string, Slider> Sliders = new Dictionary<string, Slider>();
+
     public static void Register()
     {
         SceneManager.Register("MainMenu", MainMenu);
@@ -31,6 +34,8 @@ public static class Scenes
         menu.QwertyPanel.color = Color.green;
         menu.soundSlider = Add<Slider>("SoundSlider");
         menu.musicSlider = Add<Slider>("MusicSlider");
+        Sliders["SoundManager.SetSoundVolume"] = menu.soundSlider;
+        Sliders["SoundManager.SetMusicVolume"] = menu.musicSlider;
         menu.QwertyKeyPanel = new GameObject("QwertyKeyPanel");
         menu.AzertyKeyPanel = new GameObject("AzertyKeyPanel");
         menu.AzertyKeyPanel.SetActive(false);
@@ -47,6 +52,8 @@ public static class Scenes
         PauseMenu pause = Add<PauseMenu>("PauseMenu");
         pause.soundSlider = Add<Slider>("PauseSoundSlider");
         pause.musicSlider = Add<Slider>("PauseMusicSlider");
+        Sliders["PauseMenu.SetSoundVolume"] = pause.soundSlider;
+        Sliders["PauseMenu.SetMusicVolume"] = pause.musicSlider;
         pause.gameObject.SetActive(false);
         LevelManager levelManager = Add<LevelManager>("LevelManager");
         levelManager.textPrefab = text;

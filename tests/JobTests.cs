@@ -198,6 +198,14 @@ public class JobTests
         Game.Play();
         var (x, y) = Game.ClearArea(3, 12);
         Game.Paint(x, y, new[] { "###" }.Concat(Enumerable.Repeat("# #", 10)).Append("###").ToArray());
+        // Five rows are survived.
+        Game.Paint(x + 1, y + 7, "#");
+        Game.Put(x + 1, y + 1);
+        Game.Frames(90);
+        Assert.False(Game.Player.IsDead);
+        Assert.Equal(-y - 6.05, Game.Player.Location.y, 0.05);
+
+        Game.Paint(x + 1, y + 7, " ");
         Game.Inventory.AddItems(ItemType.Copper);
         Game.Put(x + 1, y + 1);
         Assert.True(Game.Within(100, () => Game.Player.IsDead));
