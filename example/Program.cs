@@ -103,6 +103,8 @@ public static class Program
             player.GetComponent<SpriteRenderer>().sprite?.name, player.IsActive ? "" : " stopped");
         Console.WriteLine("money {0}  oil {1}/{2}  backpack {3}  light {4}", inventory.moneyUI.text, inventory.oilUI.value,
             inventory.oilUI.maxValue, inventory.inventoryUsageUI.text, light.enabled ? "on, range " + light.range.ToString("0.0") : "off");
+        ParallaxManager parallax = (ParallaxManager)Engine.Find(typeof(ParallaxManager));
+        Console.WriteLine("backgrounds at x " + string.Join(", ", parallax.parallaxBackgrounds.Select(b => b.transform.position.x.ToString("0.00"))));
         if (inventory.StoreMenuButton.activeSelf) Console.WriteLine("store button shows");
         if (inventory.ShopWindow.activeSelf)
         {
