@@ -259,9 +259,9 @@ public class JobTests
         Game.Frames(10);
         Light light = Game.Player.GetComponent<Light>();
         Assert.False(light.enabled);
-        var (x, y) = Game.ClearArea(1, 2);
-        Game.Paint(x, y, " ", "#");
-        Game.Put(x, y);
+        var (x, y) = Game.ClearArea(1, 3);
+        Game.Paint(x, y, "#", " ", "#");
+        Game.Put(x, y + 1);
         Game.Frames(181);
         Assert.Equal(118, Game.Inventory.oil);
         Assert.True(light.enabled);

@@ -131,7 +131,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, A, D, L, Q, S, W, Z, Space, LeftArrow, RightArrow, UpArrow, DownArrow
+        A, D, L, Q, S, W, Z, Space, LeftArrow, RightArrow, UpArrow, DownArrow
     }
 
     public static class Input

@@ -66,7 +66,7 @@ namespace UnityEngine
     {
         public static Color green { get { return new Color(0, 1, 0, 1); } }
         public static Color red { get { return new Color(1, 0, 0, 1); } }
-        public static Color white { get { return new Color(1, 1, 1, 1); } }
+        internal static Color white { get { return new Color(1, 1, 1, 1); } }
     }
 
     public record struct Bounds(Vector3 center, Vector3 extents);
