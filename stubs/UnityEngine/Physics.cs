@@ -96,7 +96,7 @@ namespace UnityEngine
             List<(Collider2D, Collider2D)> begun = new List<(Collider2D, Collider2D)>();
             foreach (Rigidbody2D body in Engine.bodies)
             {
-                if (body.destroyed || !body.gameObject.activeSelf) continue;
+                if (!body.Live) continue;
                 body.Move(deltaTime);
                 foreach (Component own in body.gameObject.components)
                 {
