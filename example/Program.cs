@@ -16,10 +16,11 @@ using UnityEngine.UI;
 public static class Program
 {
     const float FrameTime = 1 / 60f;
-    static readonly HashSet<GameObject> shownTexts = new HashSet<GameObject>();
 
-    public static void Main()
+    /// <summary>A number given as the argument seeds the random numbers, so a run can be played again.</summary>
+    public static void Main(string[] args)
     {
+        if (args.Length > 0) UnityEngine.Random.InitState(int.Parse(args[0]));
         Scenes.Register();
         SceneManager.LoadScene("MainMenu");
         Frames(2);
@@ -77,8 +78,9 @@ public static class Program
         if (Application.QuitRequested)
         {
             Console.WriteLine("quit");
+            return;
         }
-        else if (Engine.Find(typeof(MenuScript)) is MenuScript menu)
+        if (Engine.Find(typeof(MenuScript)) is MenuScript menu)
         {
             Console.WriteLine("main menu: Azerty panel {0}, Qwerty panel {1}, key panel {2}, sound {3}, music {4}",
                 Name(menu.AzertyPanel.color), Name(menu.QwertyPanel.color),
@@ -89,6 +91,9 @@ public static class Program
         {
             PrintGame();
         }
+        AudioSource music = ((SoundSource)typeof(SoundManager).GetField("musicSource", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(SoundManager.Instance)).Source;
+        Console.WriteLine(music.isPlaying ? "music: " + music.clip.name + ", volume " + music.volume.ToString("0.##") : "music: none");
     }
 
     static void PrintGame()
@@ -116,9 +121,9 @@ public static class Program
             PauseMenu pause = LevelManager.Instance.pauseMenu.GetComponent<PauseMenu>();
             Console.WriteLine("pause menu: sound {0}, music {1}", pause.soundSlider.value, pause.musicSlider.value);
         }
-        foreach (GameObject text in Engine.Objects.Where(o => o.GetComponent<TextFloatUp>() != null && shownTexts.Add(o)).ToList())
+        foreach (GameObject text in Engine.Objects.Where(o => o.GetComponent<TextFloatUp>() != null))
         {
-            Console.WriteLine("floating text: " + text.GetComponent<Text>().text);
+            Console.WriteLine("floating text: {0} at y {1:0.0}", text.GetComponent<Text>().text, text.transform.position.y);
         }
         var tiles = Layer("tileGOs");
         var minerals = Layer("mineralGOs");

@@ -91,7 +91,7 @@ public static class Scenes
             "SwingLeft", "SwingRight", "SwingUp", "SwingDown", "Dead", "Blank" }
             .Select(n => new PlayerAnimation { AnimationName = n, FrameTime = 100, Flipped = n.EndsWith("Left"),
                 Frames = Sprites(Enumerable.Range(0, 4).Select(i => n + i)) }).ToList();
-        // Serialized private fields, set as the scene file sets them: a jump that clears one tile.
+        // Serialized private fields, set as the scene file sets them: a jump of about two rows.
         Serialized(controller, "layerMask", (LayerMask)(1 << GroundLayer));
         Serialized(controller, "jumpForce", 330f);
 

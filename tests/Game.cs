@@ -79,7 +79,7 @@ static class Game
 
     public static int Played(string sound)
     {
-        return Output.ToString().Split('\n').Count(l => l.Trim() == "sound: " + sound);
+        return Output.ToString().Split('\n').Count(l => l.StartsWith("sound: " + sound + ", volume "));
     }
 
     public static PlayerController Player { get { return PlayerController.Instance; } }

@@ -137,6 +137,23 @@ public class JobTests
         Assert.StartsWith("JumpLeft", Game.Sprite(Game.Player.gameObject));
         Game.Frames(60);
         Assert.Equal(0.95, Game.Player.Location.y, 0.05);
+
+        // Out of a pit two rows deep with one jump and a step sideways, but no jump again from
+        // against its wall.
+        var (px, py) = Game.ClearArea(3, 5);
+        Game.Paint(px, py, "   ", "   ", "# #", "# #", "###");
+        Game.Put(px + 1, py + 3);
+        Game.Frames(5);
+        Game.Hold(KeyCode.Space, 1);
+        Game.Hold(KeyCode.A, 12);
+        Rigidbody2D body = Game.Player.GetComponent<Rigidbody2D>();
+        float rising = body.velocity.y;
+        Game.Hold(KeyCode.Space, 1);
+        Assert.True(body.velocity.y < rising);
+        Game.Hold(KeyCode.A, 30);
+        Game.Frames(30);
+        Assert.Equal(-py - 1.05, Game.Player.Location.y, 0.05);
+        Assert.InRange(Game.Player.Location.x, px - 0.2f, px + 0.5f);
     }
 
     [Fact]

@@ -91,7 +91,13 @@ namespace UnityEngine
 
     public static class Random
     {
-        static readonly System.Random source = new System.Random();
+        static System.Random source = new System.Random();
+
+        /// <summary>The same seed gives the same numbers after it.</summary>
+        public static void InitState(int seed)
+        {
+            source = new System.Random(seed);
+        }
 
         /// <summary>The maximum is excluded.</summary>
         public static int Range(int min, int max)

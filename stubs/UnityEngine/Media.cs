@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: sprites, lights, sound and UI, with no drawing or sound output.
-// Playing a sound writes the clip's name to standard output.
+// Playing a sound writes the clip's name and volume to standard output.
 using System;
 
 namespace UnityEngine
@@ -50,7 +50,7 @@ namespace UnityEngine
         public void Play()
         {
             playedAt = Time.time;
-            Console.WriteLine("sound: " + clip?.name);
+            Console.WriteLine("sound: " + clip?.name + ", volume " + volume.ToString("0.##"));
         }
     }
 }

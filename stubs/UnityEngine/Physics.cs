@@ -41,7 +41,7 @@ namespace UnityEngine
         public float gravityScale = 1;
         Vector2 force;
 
-        /// <summary>Mass 1: the force times the step's time changes the velocity at the next step.</summary>
+        /// <summary>Mass 1: the force times the fixed physics step, 0.02 s, changes the velocity at the next step.</summary>
         public void AddForce(Vector2 force)
         {
             this.force += force;
@@ -49,7 +49,7 @@ namespace UnityEngine
 
         internal void Move(float deltaTime)
         {
-            velocity += force * deltaTime;
+            velocity += force * 0.02f;
             force = Vector2.zero;
             velocity.y -= 9.81f * gravityScale * deltaTime;
             transform.position = new Vector3(transform.position.x + velocity.x * deltaTime, transform.position.y + velocity.y * deltaTime, transform.position.z);
@@ -60,7 +60,7 @@ namespace UnityEngine
     {
         static HashSet<(Collider2D, Collider2D)> contacts = new HashSet<(Collider2D, Collider2D)>();
 
-        /// <summary>The nearest enabled collider on the mask's layers that the segment meets.</summary>
+        /// <summary>The nearest enabled collider on the mask's layers that the segment meets; one it only grazes is no hit.</summary>
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             RaycastHit2D hit = new RaycastHit2D();
@@ -83,11 +83,11 @@ namespace UnityEngine
 
         static bool Slab(float origin, float direction, float center, float extent, ref float enter, ref float exit)
         {
-            if (direction == 0) return Math.Abs(origin - center) <= extent;
+            if (direction == 0) return Math.Abs(origin - center) < extent;
             float t1 = (center - extent - origin) / direction, t2 = (center + extent - origin) / direction;
             enter = Math.Max(enter, Math.Min(t1, t2));
             exit = Math.Min(exit, Math.Max(t1, t2));
-            return enter <= exit;
+            return enter < exit;
         }
 
         internal static void Step(float deltaTime)
@@ -112,10 +112,12 @@ namespace UnityEngine
                         now.Add((me, other));
                         if (!contacts.Contains((me, other))) begun.Add((me, other));
                         if (me.isTrigger || other.isTrigger) continue;
-                        // Solid: pushed out along the axis of least overlap.
+                        // Solid: pushed out along the axis of least overlap. Against a side it keeps a
+                        // small gap, so a ray cast down along that side misses the other box.
                         Vector3 p = body.transform.position;
                         if (ox < oy)
                         {
+                            ox += 0.01f;
                             body.transform.position = new Vector3(p.x + (dx < 0 ? -ox : ox), p.y, p.z);
                             body.velocity.x = 0;
                         }
