@@ -109,7 +109,7 @@ public class Boulder : MonoBehaviour
     {
         stateTime += Time.deltaTime;
 
-        transform.position = Vector3.Slerp(startPosition, endPosition, Mathf.Clamp01(stateTime / fallTime));
+        transform.position = Vector3.Lerp(startPosition, endPosition, Mathf.Clamp01(stateTime / fallTime));
         if (stateTime > fallTime)
         {
             // Grid coordinates are recovered by negating y again.

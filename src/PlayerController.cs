@@ -145,7 +145,11 @@ public class PlayerController : MonoBehaviour
                 AboveGround = transform.position.y >= 0;
                 // Gravity is off on a ladder so the player does not slide down it.
                 rigidBody.gravityScale = onLadder ? 0 : 1;
-                if (onLadder) CheckLadderInput();
+                if (onLadder)
+                {
+                    // UpdateOnLadder may have just called Kill; ladder input would replace Dead.
+                    if (!IsDead) CheckLadderInput();
+                }
                 else if (isGrounded) CheckGroundedInput();
                 else CheckUngroundedInput();
             }

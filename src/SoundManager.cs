@@ -231,6 +231,8 @@ public class SoundManager : MonoBehaviour {
                 musicSource.Source.volume = SettingsManager.MusicVolume * mf.Volume;
                 musicSource.Source.loop = false;
                 musicSource.Source.Play();
+                // A song started during the pause after the last one ends that pause.
+                delaying = false;
 
                 if (fade)
                 {

@@ -31,11 +31,18 @@ namespace UnityEngine
             double angle = Math.Acos(cos);
             if (Math.Sin(angle) < 1e-6)
             {
-                return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+                return Lerp(a, b, t);
             }
             double wa = Math.Sin((1 - t) * angle) / Math.Sin(angle) / la * length;
             double wb = Math.Sin(t * angle) / Math.Sin(angle) / lb * length;
             return new Vector3((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb), (float)(a.z * wa + b.z * wb));
+        }
+
+        /// <summary>Along the straight line from a to b; t is clamped to 0..1.</summary>
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
         static double Length(Vector3 v)
