@@ -198,14 +198,12 @@ public class InventoryManager : MonoBehaviour
     {
         LadderCost.text = string.Format("${0:###,##0}", ladderCost);
         RefillCost.text = string.Format("${0:###,##0}", oilCapacity - oil);
-        // The literals 10 and 3 here and in the mineral total must match backpackCost, lanternCost
-        // and costPerMineralLevel.
-        BackpackCost.text = string.Format("${0:###,##0}", inventoryCapacity * 10);
-        LanternCost.text = string.Format("${0:###,##0}", oilCapacity * 3);
+        BackpackCost.text = string.Format("${0:###,##0}", inventoryCapacity * backpackCost);
+        LanternCost.text = string.Format("${0:###,##0}", oilCapacity * lanternCost);
         int minvalue = 0;
         for (ItemType i = ItemType.Flint; i <= ItemType.Emerald; i++)
         {
-            minvalue += (itemCount[i] * (int)i * 10);
+            minvalue += (itemCount[i] * (int)i * costPerMineralLevel);
         }
         MineralValue.text = string.Format("${0:###,##0}",  minvalue);
     }
