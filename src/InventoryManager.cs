@@ -122,7 +122,7 @@ public class InventoryManager : MonoBehaviour
         }
     }
 
-    public bool AddItems(ItemType a, int amount = 1)
+    public bool AddItems(ItemType type, int amount = 1)
     {
         // All or nothing: if the whole amount does not fit, nothing is added.
         if (inventory.Count + amount > inventoryCapacity)
@@ -131,20 +131,20 @@ public class InventoryManager : MonoBehaviour
         }
         for (int i = 0; i < amount; i++)
         {
-            inventory.Add(a);
+            inventory.Add(type);
         }
-        itemCount[a] += amount;
+        itemCount[type] += amount;
         inventoryCount += amount;
         needsUIUpdate = true;
         return true;
     }
 
-    public bool RemoveItems(ItemType a, int amount = 1)
+    public bool RemoveItems(ItemType type, int amount = 1)
     {
         List<int> itemLoc = new List<int>();
         for (int i = 0; i < inventory.Count; i++)
         {
-            if (inventory[i] == a)
+            if (inventory[i] == type)
             {
                 itemLoc.Add(i);
             }
@@ -158,7 +158,7 @@ public class InventoryManager : MonoBehaviour
         {
             inventory.RemoveAt(itemLoc[i]);
         }
-        itemCount[a] -= amount;
+        itemCount[type] -= amount;
         inventoryCount -= amount;
         needsUIUpdate = true;
         return true;
