@@ -221,7 +221,7 @@ public class Level
 
     public TileType GetTileType(byte tile)
     {
-        return (TileType)((byte)(tile >> 5));
+        return (TileType)(tile >> 5);
     }
 
     public void SetMineralType(ref byte tile, MineralType type)
