@@ -404,11 +404,10 @@ public class PlayerController : MonoBehaviour
         // Needs at least one ladder. The ladder is consumed only when PlaceLadderAt succeeds.
         if (InventoryManager.Instance.ItemCount(ItemType.Ladder) < 1) return;
 
-        int x = (int)(transform.position.x + 0.5f);
+        int xPosition = (int)(transform.position.x + 0.5f);
         // Row index grows downward. For example, y = 2.3 gives row -2, and y = -3.2 gives row 3.
         int y = -(int)(transform.position.y + (transform.position.y > 0 ? 0.5f : -0.5f));
 
-        int xPosition = x;
         int yPosition = y;
 
         // If a ladder is already here, try the row above.
@@ -437,11 +436,8 @@ public class PlayerController : MonoBehaviour
 
     void CrackBlock()
     {
-        int x = (int)(transform.position.x + 0.5f);
-        int y = -(int)(transform.position.y + (transform.position.y > 0 ? 0.5f : -0.5f));
-
-        int xPosition = x;
-        int yPosition = y;
+        int xPosition = (int)(transform.position.x + 0.5f);
+        int yPosition = -(int)(transform.position.y + (transform.position.y > 0 ? 0.5f : -0.5f));
 
         // The target is the neighbouring tile in the swing direction. Other animations crack
         // nothing.
