@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>One test a job of ../shared/jobs.md, played from the main menu with keys and UI clicks.</summary>
+/// <summary>One test a job the game offers, played from the main menu with keys and UI clicks.</summary>
 public class JobTests
 {
     static IEnumerable<string> Texts()
